@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.Media;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using Ixsatra.Tools;
+using Xamarin.Forms;
+
+namespace Ixsatra.Droid
+{
+    public class ImageScaller
+    {
+        public static byte[] ResizeImage(byte[] imageData, float width, float height)
+        {
+            BitmapFactory.Options options = new BitmapFactory.Options
+            {
+                InPurgeable = true // Inform system to be able to purge pixel when system is running low on memory
+            };
+
+            // DecodeByteArray returns null for data it cannot decode, so the size checks below
+            // would then throw.
+            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options);
+
+            float finalWidth = 0, finalHeight = 0;
+
+            if (originalImage.Height > originalImage.Width)
+            {
+                finalWidth = height;
+                float percent = originalImage.Height / height;
+                finalHeight = originalImage.Width / percent;
+            }
+            else
+            {
+                finalHeight = width;
+                float percent = originalImage.Width / width;
+                finalWidth = originalImage.Height / percent;
+            }
+
+            Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)originalImage.Width, (int)originalImage.Height, true);
+            using (MemoryStream ms = new MemoryStream())
+            {
+                // PNG is lossless, so the quality argument 0 has no effect on the output.
+                resizedImage.Compress(Bitmap.CompressFormat.Png, 0, ms);
+                // Compress has already written every pixel into the stream, so the bitmap can be
+                // released before the bytes are copied out.
+                resizedImage.Recycle(); // Post processing to release pixel
+
+                return ms.ToArray();
+            }
+        }
+    }
+}

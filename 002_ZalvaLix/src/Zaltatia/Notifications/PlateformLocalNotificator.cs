@@ -1,0 +1,26 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using Ixsatra;
+using Zaltatia.Messages;
+using Plugin.LocalNotifications;
+using Plugin.LocalNotifications.Abstractions;
+
+namespace Zaltatia.Notifications
+{
+    public class PlateformLocalNotificator:LocalNotificator
+    {
+        public override void CallNotification(string Title, string Text)
+        {
+            var impl = Plugin.LocalNotifications.CrossLocalNotifications.Current;
+
+            // The notification appears 15 seconds after this call, not immediately, and every
+            // notification uses id 1.
+            CrossLocalNotifications.Current.Show(Title, Text, 1, notifyTime: DateTime.Now.AddSeconds(15));
+        }
+    }
+}
