@@ -95,7 +95,7 @@ namespace ZalvaLix
             s.ToLoad();
 
 
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
 		public string SettingLabel { get { return Translator.Translate("Settings"); } }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Android.Content.Res;
-using Android.Runtime;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IOPath = System.IO.Path;

@@ -5,8 +5,8 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
-using IxsatraSDK.MotorInterface;
-using IxsatraSDK.MotorInterface.MacrosManager;
+using static IxsatraSDK.MotorInterface;
+using static IxsatraSDK.MotorInterface.MacrosManager;
 
 namespace ZalvaLix.Widgets
 {

@@ -22,7 +22,7 @@ namespace ZalvaLix.Widgets {
             // entry.
             List<string> availableDevices = MotorInterface.Singleton.ConnectedReceiverObject.AvailableDevices;
             for (int i = 0; (i < availableDevices.Count); i = (i + 1)) {
-                this.Items.Add(ZalvaLix.Widgets.Translator.Translate(availableDevices[i]));
+                this.Items.Add(ZalvaLix.Translator.Translate(availableDevices[i]));
             }
             this.MyListView.ItemsSource = this.Items;
         }

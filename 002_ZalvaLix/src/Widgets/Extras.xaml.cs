@@ -232,7 +232,7 @@ namespace ZalvaLix.Widgets
             // sheet.
             if (item.SetValue == null || item.SetValue == "" || item.AvailableChoices == null)
             {
-                ((ListView)sender).SelectedItem = null;
+                ((Xamarin.Forms.ListView)sender).SelectedItem = null;
                 return;
             }
 
@@ -279,7 +279,7 @@ namespace ZalvaLix.Widgets
             // fresh readings and choices.
             MyListView.ItemsSource = null;
             MyListView.ItemsSource = Items;
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
         public string SettingLabel
         {

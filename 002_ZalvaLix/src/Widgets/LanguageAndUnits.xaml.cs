@@ -113,7 +113,7 @@ namespace ZalvaLix.Widgets
             // instance is assigned again.
             MyListView.ItemsSource = null;
             MyListView.ItemsSource = Items;
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
         public string SettingLabel

@@ -1,5 +1,5 @@
-using IxsatraSDK.MotorInterface;
-using IxsatraSDK.MotorInterface.MacrosManager;
+using static IxsatraSDK.MotorInterface;
+using static IxsatraSDK.MotorInterface.MacrosManager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

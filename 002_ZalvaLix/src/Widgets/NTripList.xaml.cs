@@ -5,9 +5,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using IxsatraSDK;
-using IxsatraSDK.MotorInterface;
-using IxsatraSDK.MotorInterface.NTRipManager;
-using IxsatraSDK.MotorInterface.MacrosManager;
+using static IxsatraSDK.MotorInterface;
+using static IxsatraSDK.MotorInterface.NTRipManager;
+using static IxsatraSDK.MotorInterface.MacrosManager;
 using Plugin.LocalNotifications;
 
 namespace ZalvaLix.Widgets

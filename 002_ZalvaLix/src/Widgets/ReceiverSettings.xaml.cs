@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
-using ZalvaLix.Resources;
 using System.Linq;
 
 namespace ZalvaLix.Widgets

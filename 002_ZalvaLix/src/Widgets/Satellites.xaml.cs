@@ -1,6 +1,5 @@
 using System;
 using IxsatraSDK;
-using IxsatraSDK.Translation;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

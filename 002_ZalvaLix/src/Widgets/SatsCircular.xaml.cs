@@ -3,8 +3,6 @@ using IxsatraSDK;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
-using ZalvaLix.Class;
-using ZalvaLix.Language;
 
 namespace ZalvaLix.Widgets
 {

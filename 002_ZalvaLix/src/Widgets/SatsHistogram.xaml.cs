@@ -1,4 +1,5 @@
-using IxsatraSDK.MotorInterface;
+using IxsatraSDK;
+using static IxsatraSDK.MotorInterface;
 using Microcharts;
 using Microcharts.Forms;
 using SkiaSharp;
@@ -28,32 +29,32 @@ namespace ZalvaLix.Widgets
         {
             List<Entry> e = new List<Entry>();
 
-            if (Satellites.VisibleTypes[(int)SV.SVType.GPS])
+            if (MotorInterface.Satellites.VisibleTypes[(int)SV.SVType.GPS])
             {
                 AddToList(SV.SVType.GPS, SKColor.Parse("#196c8a"), ref e);
             }
 
-            if (Satellites.VisibleTypes[(int)SV.SVType.Glonass])
+            if (MotorInterface.Satellites.VisibleTypes[(int)SV.SVType.Glonass])
             {
                 AddToList(SV.SVType.Glonass, SKColor.Parse("#770429"), ref e);
             }
 
-            if (Satellites.VisibleTypes[(int)SV.SVType.BDS])
+            if (MotorInterface.Satellites.VisibleTypes[(int)SV.SVType.BDS])
             {
                 AddToList(SV.SVType.BDS, SKColor.Parse("#a2611a"), ref e);
             }
 
-            if (Satellites.VisibleTypes[(int)SV.SVType.Galileo])
+            if (MotorInterface.Satellites.VisibleTypes[(int)SV.SVType.Galileo])
             {
                 AddToList(SV.SVType.Galileo, SKColor.Parse("#421860"), ref e);
             }
 
-            if (Satellites.VisibleTypes[(int)SV.SVType.QZSS])
+            if (MotorInterface.Satellites.VisibleTypes[(int)SV.SVType.QZSS])
             {
                 AddToList(SV.SVType.QZSS, SKColor.Parse("#107b7f"), ref e);
             }
 
-            if (Satellites.VisibleTypes[(int)SV.SVType.SBAS])
+            if (MotorInterface.Satellites.VisibleTypes[(int)SV.SVType.SBAS])
             {
                 AddToList(SV.SVType.SBAS, SKColor.Parse("#a6a6a6"), ref e);
             }

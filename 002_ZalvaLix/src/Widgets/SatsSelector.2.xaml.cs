@@ -5,10 +5,7 @@ namespace ZalvaLix.Widgets
 {
     public partial class SatsSelector : ContentView
     {
-        public SatsSelector()
-        {
-            InitializeComponent();
-        }
+        private Button btn_gps, btn_glonass, btn_beidou, btn_galileo, btn_qzss, btn_sbas;
 
         /// <summary>
         /// Row 0 (40 star) holds the buttons and rows 1 to 3 (15 star each) hold the bands. The 12
@@ -69,7 +66,7 @@ namespace ZalvaLix.Widgets
             AddBandLabel(grid, "QL1 ", 1, 8);
             AddBandLabel(grid, "QL2 ", 2, 8);
             AddValueLabel(grid, "qzssql1", 1, 9);
-            AddValueLabel(grid, "qzssql1", 2, 9);
+            AddValueLabel(grid, "qzssql2", 2, 9);
 
             // SBAS
             AddBandLabel(grid, "SL1 ", 1, 10);

@@ -1,5 +1,5 @@
 using ZalvaLix.Widgets;
-using IxsatraSDK.MotorInterface;
+using static IxsatraSDK.MotorInterface;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,14 +1,6 @@
 using System.IO;
 using System.Linq;
-using Android.App;
-using Android.Content;
 using Android.Graphics;
-using Android.Media;
-using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
-using Ixsatra.Tools;
 using Xamarin.Forms;
 
 namespace Ixsatra.Droid

@@ -1,12 +1,5 @@
 using System;
-using Android.App;
-using Android.Content;
-using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using Ixsatra;
-using Zaltatia.Messages;
 using Plugin.LocalNotifications;
 using Plugin.LocalNotifications.Abstractions;
 

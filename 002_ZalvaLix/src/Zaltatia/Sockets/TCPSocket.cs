@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
-using Ixsatra.Tools;
 using Newtonsoft.Json.Linq;
 using Timer = System.Timers.Timer;
 

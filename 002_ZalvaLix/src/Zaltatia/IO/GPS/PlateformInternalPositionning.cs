@@ -3,8 +3,6 @@ using System.Globalization;
 using Android.Content;
 using Android.Hardware;
 using Android.OS;
-using Android.Views;
-using Android.Widget;
 using Android.Locations;
 
 using Zaltatia.IO.GPS;
