@@ -3,6 +3,7 @@
 // (1005 station position + a fixed-size 1077 placeholder) for a configured mount point.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -95,13 +96,10 @@ namespace Caster
                     do
                     {
                         stream.Write(frames, 0, frames.Length);
-                        // Readable with nothing to read means the client hung up; anything it
-                        // does send (e.g. GGA position) is drained and ignored.
-                        if (client.Client.Poll(0, SelectMode.SelectRead))
-                        {
-                            if (client.Available == 0) break;
-                            stream.Read(ignored, 0, ignored.Length);
-                        }
+                        // Anything the client sends (e.g. GGA position) is drained and ignored;
+                        // a readable socket that yields 0 bytes means it hung up.
+                        if (client.Client.Poll(0, SelectMode.SelectRead) && stream.Read(ignored, 0, ignored.Length) == 0)
+                            break;
                     }
                     while (!stopping.Token.WaitHandle.WaitOne(1000));
                 }
@@ -117,28 +115,18 @@ namespace Caster
         // Reads up to the blank line ending the request head; null if the client gave up first.
         static string[] ReadHead(NetworkStream stream)
         {
-            var head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n"))
-            {
-                int b = stream.ReadByte();
-                if (b < 0 || head.Length > 16384) return null;
-                head.Append((char)b);
-            }
-            return head.ToString().Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+            string head = "";
+            for (int b; !head.EndsWith("\r\n\r\n"); head += (char)b)
+                if ((b = stream.ReadByte()) < 0 || head.Length > 8192) return null;
+            return head.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
         }
 
         bool Authorized(string[] lines)
         {
             string expected = "Basic " + Convert.ToBase64String(
                 Encoding.UTF8.GetBytes(settings.Username + ":" + settings.Password));
-            foreach (string line in lines)
-            {
-                int colon = line.IndexOf(':');
-                if (colon > 0 && line.Substring(0, colon).Trim().Equals("Authorization", StringComparison.OrdinalIgnoreCase)
-                    && line.Substring(colon + 1).Trim() == expected)
-                    return true;
-            }
-            return false;
+            return lines.Any(l => l.StartsWith("Authorization:", StringComparison.OrdinalIgnoreCase)
+                && l.Substring(14).Trim() == expected);
         }
 
         string SourceTable()
@@ -165,79 +153,55 @@ namespace Caster
         public static byte[] Frames(MountPointSettings m)
         {
             var (x, y, z) = Ecef(m.Latitude, m.Longitude);
-            var p1005 = new byte[19];
-            int bit = 0;
-            Put(p1005, ref bit, 12, 1005);
-            Put(p1005, ref bit, 12, m.StationId);
-            Put(p1005, ref bit, 6, 0);  // ITRF realization year: not specified
-            Put(p1005, ref bit, 4, 0b1100); // GPS, GLONASS, no Galileo, real (not virtual) station
-            Put(p1005, ref bit, 38, x);
-            Put(p1005, ref bit, 2, 0); // single receiver oscillator, reserved
-            Put(p1005, ref bit, 38, y);
-            Put(p1005, ref bit, 2, 0); // quarter cycle indicator: not specified
-            Put(p1005, ref bit, 38, z);
-
-            // The spec only asks for a fixed-length placeholder 1077 with the same station.
-            var p1077 = new byte[20];
-            bit = 0;
-            Put(p1077, ref bit, 12, 1077);
-            Put(p1077, ref bit, 12, m.StationId);
-
-            byte[] a = Frame(p1005), b = Frame(p1077);
-            var all = new byte[a.Length + b.Length];
-            a.CopyTo(all, 0);
-            b.CopyTo(all, a.Length);
-            return all;
+            byte[] p1005 = Payload(19, (12, 1005), (12, m.StationId),
+                (6, 0),      // ITRF realization year: not specified
+                (4, 0b1100), // GPS, GLONASS, no Galileo, real (not virtual) station
+                (38, x), (2, 0), // X, then single-receiver-oscillator and reserved bits
+                (38, y), (2, 0), // Y, then quarter cycle indicator: not specified
+                (38, z));
+            // Only a fixed-length placeholder: clients just need a second message type to see.
+            byte[] p1077 = Payload(20, (12, 1077), (12, m.StationId));
+            return [.. Frame(p1005), .. Frame(p1077)];
         }
 
         // WGS84 geodetic (height 0) to ECEF, in the 0.0001 m units of DF025-DF027.
         static (long, long, long) Ecef(double latDeg, double lonDeg)
         {
-            const double a = 6378137.0, f = 1 / 298.257223563;
-            double e2 = f * (2 - f);
+            const double a = 6378137.0, f = 1 / 298.257223563, e2 = f * (2 - f);
             double lat = latDeg * Math.PI / 180, lon = lonDeg * Math.PI / 180;
-            double n = a / Math.Sqrt(1 - e2 * Math.Sin(lat) * Math.Sin(lat));
-            double x = n * Math.Cos(lat) * Math.Cos(lon);
-            double y = n * Math.Cos(lat) * Math.Sin(lon);
-            double z = n * (1 - e2) * Math.Sin(lat);
-            return ((long)Math.Round(x * 10000), (long)Math.Round(y * 10000), (long)Math.Round(z * 10000));
+            double n = a / Math.Sqrt(1 - e2 * Math.Sin(lat) * Math.Sin(lat)) * 10000;
+            return ((long)Math.Round(n * Math.Cos(lat) * Math.Cos(lon)),
+                (long)Math.Round(n * Math.Cos(lat) * Math.Sin(lon)),
+                (long)Math.Round(n * (1 - e2) * Math.Sin(lat)));
         }
 
-        // Writes the low `bits` of value MSB-first; negative values land as two's complement.
-        static void Put(byte[] buf, ref int pos, int bits, long value)
+        // Packs fields MSB-first; negative values land as two's complement of their width.
+        static byte[] Payload(int size, params (int bits, long value)[] fields)
         {
-            for (int i = bits - 1; i >= 0; i--, pos++)
-                if (((value >> i) & 1) != 0)
-                    buf[pos / 8] |= (byte)(0x80 >> (pos % 8));
+            var buf = new byte[size];
+            int pos = 0;
+            foreach (var (bits, value) in fields)
+                for (int i = bits - 1; i >= 0; i--, pos++)
+                    if (((value >> i) & 1) != 0)
+                        buf[pos / 8] |= (byte)(0x80 >> (pos % 8));
+            return buf;
         }
 
+        // 0xD3, 6 zero bits + 10-bit length, payload, CRC-24Q over all that (big-endian).
         static byte[] Frame(byte[] payload)
         {
-            var frame = new byte[payload.Length + 6];
-            frame[0] = 0xD3;
-            frame[1] = (byte)(payload.Length >> 8); // top 6 bits reserved as zero
-            frame[2] = (byte)payload.Length;
-            payload.CopyTo(frame, 3);
-            uint crc = Crc24Q(frame, payload.Length + 3);
+            byte[] frame = [0xD3, (byte)(payload.Length >> 8), (byte)payload.Length, .. payload, 0, 0, 0];
+            uint crc = 0;
+            for (int i = 0; i < frame.Length - 3; i++)
+            {
+                crc ^= (uint)frame[i] << 16;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 0x800000) != 0 ? (crc << 1) ^ 0x1864CFB : crc << 1;
+            }
             frame[^3] = (byte)(crc >> 16);
             frame[^2] = (byte)(crc >> 8);
             frame[^1] = (byte)crc;
             return frame;
-        }
-
-        static uint Crc24Q(byte[] data, int length)
-        {
-            uint crc = 0;
-            for (int i = 0; i < length; i++)
-            {
-                crc ^= (uint)data[i] << 16;
-                for (int k = 0; k < 8; k++)
-                {
-                    crc <<= 1;
-                    if ((crc & 0x1000000) != 0) crc ^= 0x1864CFB;
-                }
-            }
-            return crc & 0xFFFFFF;
         }
     }
 }

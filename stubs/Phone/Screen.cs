@@ -22,10 +22,7 @@ namespace Phone
         readonly TextWriter echo;
 
         /// <param name="echo">Where each command ("> command") and its output are written as they run; null for nowhere.</param>
-        public Screen(TextWriter echo = null)
-        {
-            this.echo = echo;
-        }
+        public Screen(TextWriter echo = null) => this.echo = echo;
 
         public bool HasQuit { get; private set; }
 
@@ -53,10 +50,7 @@ namespace Phone
         /// <summary>
         /// Has the main thread create and launch the app's activity, as Android does.
         /// </summary>
-        public static void LaunchApp()
-        {
-            MainThread.Post(() => new ZalvaLix.Droid.MainActivity().Launch());
-        }
+        public static void LaunchApp() => MainThread.Post(() => new ZalvaLix.Droid.MainActivity().Launch());
 
         /// <summary>
         /// For tests: prepares the phone, runs the main thread in the background, launches the app
@@ -160,9 +154,7 @@ namespace Phone
             return text.ToString();
         }
 
-        /// <summary>
-        /// The element's line on the screen; null for a container or an empty label.
-        /// </summary>
+        // The element's line on the screen; null for a container or an empty label.
         static string Describe(Element e)
         {
             switch (e)
@@ -184,20 +176,11 @@ namespace Phone
                 Property(centre, "Latitude"), Property(centre, "Longitude"), Property(region, "LatitudeDegrees"), Property(region, "LongitudeDegrees"));
         }
 
-        static object Property(object o, string name)
-        {
-            return o?.GetType().GetProperty(name)?.GetValue(o);
-        }
+        static object Property(object o, string name) => o?.GetType().GetProperty(name)?.GetValue(o);
 
-        static bool IsCanvas(Element e)
-        {
-            return e.GetType().GetMethod("PaintInto") != null;
-        }
+        static bool IsCanvas(Element e) => e.GetType().GetMethod("PaintInto") != null;
 
-        static string LabelText(Label label)
-        {
-            return label.Text ?? label.FormattedText?.ToString();
-        }
+        static string LabelText(Label label) => label.Text ?? label.FormattedText?.ToString();
 
         static string ImageName(ImageSource source)
         {
@@ -211,9 +194,7 @@ namespace Phone
             }
         }
 
-        /// <summary>
-        /// ImageSource.FromResource keeps the resource id only in the closures it makes, so it is read there.
-        /// </summary>
+        // ImageSource.FromResource keeps the resource id only in the closures it makes, so it is read there.
         static string ResourceId(Delegate d, int depth = 0)
         {
             if (d?.Target == null || depth > 3)
@@ -229,9 +210,7 @@ namespace Phone
             return null;
         }
 
-        /// <summary>
-        /// The element and its visible descendants in tree order; a list's rows are read from its cells.
-        /// </summary>
+        // The element and its visible descendants in tree order; a list's rows are read from its cells.
         static IEnumerable<Element> Visible(Element e)
         {
             if (e is VisualElement v && !v.IsVisible)
@@ -240,10 +219,7 @@ namespace Phone
             return new[] { e }.Concat(children.SelectMany(Visible));
         }
 
-        static IEnumerable<Element> All(Element e)
-        {
-            return new[] { e }.Concat(((IElementController)e).LogicalChildren.ToList().SelectMany(All));
-        }
+        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.ToList().SelectMany(All));
 
         class Row
         {
@@ -253,15 +229,10 @@ namespace Phone
             public bool IsHeader;
             public List<string> Texts;
 
-            public string Describe()
-            {
-                return (IsHeader ? "[group] " : "[row " + Number + "] ") + string.Join(" | ", Texts);
-            }
+            public string Describe() => (IsHeader ? "[group] " : "[row " + Number + "] ") + string.Join(" | ", Texts);
         }
 
-        /// <summary>
-        /// The list's rows as its renderer shows them: each group's header, then its items.
-        /// </summary>
+        // The list's rows as its renderer shows them: each group's header, then its items.
         static List<Row> Rows(ListView list)
         {
             var rows = new List<Row>();
@@ -284,32 +255,22 @@ namespace Phone
             switch (cell)
             {
                 case TextCell t: texts = new[] { t.Text, t.Detail }; break;
-                case EntryCell e: texts = new[] { e.Label, e.Text }; break;
-                case SwitchCell s: texts = new[] { s.Text, s.On ? "on" : "off" }; break;
                 case ViewCell v when v.View != null: texts = Visible(v.View).OfType<Label>().Select(LabelText); break;
                 default: texts = new string[0]; break;
             }
             return texts.Where(t => !string.IsNullOrEmpty(t)).ToList();
         }
 
-        /// <summary>
-        /// The first item with a text equal to the wanted one (case ignored), else the first with a text containing it.
-        /// </summary>
+        // The first item with a text equal to the wanted one (case ignored), else the first with a text containing it.
         static T Pick<T>(IEnumerable<T> items, Func<T, IEnumerable<string>> texts, string wanted) where T : class
         {
             var list = items.ToList();
             return list.FirstOrDefault(i => texts(i).Any(t => Matches(t, wanted, true))) ?? list.FirstOrDefault(i => texts(i).Any(t => Matches(t, wanted, false)));
         }
 
-        static bool Matches(string text, string wanted, bool exact)
-        {
-            return text != null && (exact ? string.Equals(text, wanted, StringComparison.OrdinalIgnoreCase) : text.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0);
-        }
+        static bool Matches(string text, string wanted, bool exact) => text != null && (exact ? string.Equals(text, wanted, StringComparison.OrdinalIgnoreCase) : text.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0);
 
-        static Page Top()
-        {
-            return FormsAppCompatActivity.TopPage() ?? throw new InvalidOperationException("no page shown");
-        }
+        static Page Top() => FormsAppCompatActivity.TopPage() ?? throw new InvalidOperationException("no page shown");
 
         // ---- touching the screen ----
 

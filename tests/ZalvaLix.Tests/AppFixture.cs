@@ -1,8 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading;
+using IxsatraSDK;
 using PhoneStandIn;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,6 +25,22 @@ namespace ZalvaLix.Tests
         public readonly Caster.CasterServer Caster;
         public readonly Phone.Screen Screen;
         public readonly string Data = Path.Combine(Path.GetTempPath(), "zalvalix-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>
+        /// What the phone printed: dialogs, the browser, the share sheet, the tray, the location
+        /// service.
+        /// </summary>
+        public readonly StringBuilder Console = new StringBuilder();
+        public readonly string FirstScreen;
+
+        class Tee : TextWriter
+        {
+            readonly TextWriter inner;
+            readonly StringBuilder log;
+            public Tee(TextWriter inner, StringBuilder log) { this.inner = inner; this.log = log; }
+            public override Encoding Encoding => inner.Encoding;
+            public override void Write(char value) { lock (log) log.Append(value); inner.Write(value); }
+            public override void Write(string value) { lock (log) log.Append(value); inner.Write(value); }
+        }
 
         public AppFixture()
         {
@@ -41,9 +62,63 @@ namespace ZalvaLix.Tests
                 Accuracy = 4.5,
                 Paired = { new PhoneSettings.PairedDevice { Name = ReceiverName, Address = "127.0.0.1:" + Receiver.Port } }
             };
+            System.Console.SetOut(new Tee(System.Console.Out, Console));
             Screen = Phone.Screen.Start();
+            FirstScreen = Screen.Execute("screen");
             // The splash stays 5 s before the tabs.
             WaitFor("screen", "Satellites", 15);
+            Connect(ReceiverName);
+        }
+
+        public string Printed
+        {
+            get { lock (Console) return Console.ToString(); }
+        }
+
+        /// <summary>
+        /// Back to the Location tab with no dialog open, as a user starts a task.
+        /// </summary>
+        public void Home()
+        {
+            object dialog;
+            while ((dialog = Pending()) != null)
+                Screen.Execute("answer " + (dialog is AlertArguments alert ? alert.Cancel ?? alert.Accept : ((ActionSheetArguments)dialog).Cancel));
+            while (!Screen.Execute("back").StartsWith("!"))
+            {
+            }
+            Screen.Execute("tab Location");
+        }
+
+        /// <summary>
+        /// Chooses the source in the device bar, unless it is already the one.
+        /// </summary>
+        public void Connect(string name)
+        {
+            if (MotorInterface.Singleton.ConnectedReceiverObject.ConnectedReceiverString == name)
+                return;
+            Home();
+            Run("tap DevicesConnection", "tap " + name);
+            WaitFor("screen", name);
+            // A new source starts without a fix; the pages show the next one it gives.
+            var clock = Stopwatch.StartNew();
+            while (double.IsNaN(MotorInterface.Singleton.PositionObject.Latitude) || MotorInterface.Singleton.SatellitesObject.SatsVisible(MotorInterface.Satellites.SV.SVType.Unknown, 0) == 0 && name == ReceiverName)
+            {
+                if (clock.Elapsed.TotalSeconds > 10)
+                    throw new Xunit.Sdk.XunitException("no fix from " + name);
+                Thread.Sleep(250);
+            }
+            Thread.Sleep(1100);
+        }
+
+        public static object Pending()
+        {
+            lock (Dialogs.Pending)
+                return Dialogs.Pending.FirstOrDefault();
+        }
+
+        public string PrintedSince(int mark)
+        {
+            return Printed.Substring(mark);
         }
 
         public string Run(params string[] commands)

@@ -241,7 +241,8 @@ namespace IxsatraSDK
                 }
                 CurrentMountPoints = mountpoints.OrderBy(m => m.Distance).ToList();
                 GettingSourceTables = false;
-                Singleton.RaiseRefresh("NTRipMountPoint");
+                // The page that lists them is opened by the handler, which only the main thread may do.
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Singleton.RaiseRefresh("NTRipMountPoint"));
             }
 
             /// <summary>

@@ -78,10 +78,7 @@ namespace Xamarin.Forms.Platform.Android
             return choices;
         }
 
-        static string Bracket(string text)
-        {
-            return text == null ? "" : " [" + text + "]";
-        }
+        static string Bracket(string text) => text == null ? "" : " [" + text + "]";
     }
 
     class PhonePlatformServices : IPlatformServices
@@ -95,25 +92,13 @@ namespace Xamarin.Forms.Platform.Android
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            MainThread.Post(action);
-        }
+        public void BeginInvokeOnMainThread(Action action) => MainThread.Post(action);
 
-        public Ticker CreateTicker()
-        {
-            return new PhoneTicker();
-        }
+        public Ticker CreateTicker() => new PhoneTicker();
 
-        public Assembly[] GetAssemblies()
-        {
-            return AppDomain.CurrentDomain.GetAssemblies();
-        }
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
-        public string GetHash(string input)
-        {
-            return GetMD5Hash(input);
-        }
+        public string GetHash(string input) => GetMD5Hash(input);
 
         public string GetMD5Hash(string input)
         {
@@ -128,25 +113,13 @@ namespace Xamarin.Forms.Platform.Android
             return new double[] { 14, 10, 14, 17, 22, 16, 96, 24, 16, 12 }[(int)size];
         }
 
-        public Color GetNamedColor(string name)
-        {
-            return Color.Default;
-        }
+        public Color GetNamedColor(string name) => Color.Default;
 
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-        {
-            throw new NotSupportedException("The phone stand-in does not download " + uri);
-        }
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException("The phone stand-in does not download " + uri);
 
-        public IIsolatedStorageFile GetUserStoreForApplication()
-        {
-            throw new NotSupportedException("The phone stand-in has no isolated storage");
-        }
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("The phone stand-in has no isolated storage");
 
-        public void OpenUriAction(Uri uri)
-        {
-            Console.WriteLine("[open] " + uri);
-        }
+        public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -173,15 +146,9 @@ namespace Xamarin.Forms.Platform.Android
             timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 
-        public void QuitApplication()
-        {
-            MainThread.Quit();
-        }
+        public void QuitApplication() => MainThread.Quit();
 
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
-        {
-            return new SizeRequest(new Size(100, 40));
-        }
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));
     }
 
     class PhoneTicker : Ticker
@@ -189,10 +156,7 @@ namespace Xamarin.Forms.Platform.Android
         Timer timer;
 
         // About 60 frames a second while animations run, each frame on the main thread.
-        protected override void EnableTimer()
-        {
-            timer = timer ?? new Timer(_ => MainThread.Post(() => SendSignals(-1)), null, 16, 16);
-        }
+        protected override void EnableTimer() => timer = timer ?? new Timer(_ => MainThread.Post(() => SendSignals(-1)), null, 16, 16);
 
         protected override void DisableTimer()
         {
@@ -211,9 +175,6 @@ namespace Xamarin.Forms.Platform.Android
 
     class PhoneSystemResources : ISystemResourcesProvider
     {
-        public IResourceDictionary GetSystemResources()
-        {
-            return new ResourceDictionary();
-        }
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 }

@@ -19,8 +19,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             Application.SetCurrentApplication(application);
             LoadedApplication = application;
-            UpdateShownPages();
-            // Android sends Start once the activity has started after its creation.
+            // Android sends Start as the activity starts after its creation; its pages appear
+            // after that, once the main thread is done with the launch.
             application.SendStart();
         }
 
@@ -55,10 +55,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>
         /// The innermost page shown, the one whose content is on screen.
         /// </summary>
-        public static Page TopPage()
-        {
-            return ShownPages().LastOrDefault();
-        }
+        public static Page TopPage() => ShownPages().LastOrDefault();
 
         internal static void UpdateShownPages()
         {
@@ -80,10 +77,8 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        /// <summary>
-        /// What a renderer does for a page it shows and the pages it holds (tabs, stacked pages):
-        /// a page keeps its alerts and action sheets until then.
-        /// </summary>
+        // What a renderer does for a page it shows and the pages it holds (tabs, stacked pages):
+        // a page keeps its alerts and action sheets until then.
         static void EnablePlatform(Page page)
         {
             page.IsPlatformEnabled = true;

@@ -15,15 +15,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public static bool IsMainThread => Thread.CurrentThread == thread;
 
-        /// <summary>
-        /// True while a thread is in Run and Quit was not called.
-        /// </summary>
-        public static bool IsRunning => thread != null && !quitting;
-
-        public static void Post(Action action)
-        {
-            queue.Add(action);
-        }
+        public static void Post(Action action) => queue.Add(action);
 
         /// <summary>
         /// The loop; returns after Quit. Awaits inside the actions come back to this thread.
@@ -71,7 +63,7 @@ namespace Xamarin.Forms.Platform.Android
                     T result = function();
                     // Pages shown by the call appear before the caller goes on, so what it
                     // prints next sees them.
-                    FormsAppCompatActivity.UpdateShownPages();
+                    Try(FormsAppCompatActivity.UpdateShownPages);
                     done.SetResult(result);
                 }
                 catch (Exception e)
@@ -104,20 +96,11 @@ namespace Xamarin.Forms.Platform.Android
 
         class MainThreadContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                MainThread.Post(() => d(state));
-            }
+            public override void Post(SendOrPostCallback d, object state) => MainThread.Post(() => d(state));
 
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                Invoke(() => d(state));
-            }
+            public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
-            public override SynchronizationContext CreateCopy()
-            {
-                return this;
-            }
+            public override SynchronizationContext CreateCopy() => this;
         }
     }
 }

@@ -33,7 +33,9 @@ namespace Ixsatra.Droid
                 finalWidth = originalImage.Height / percent;
             }
 
-            Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)originalImage.Width, (int)originalImage.Height, true);
+            // The branches above leave the target width in finalHeight and the target height in
+            // finalWidth.
+            Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)finalHeight, (int)finalWidth, true);
             using (MemoryStream ms = new MemoryStream())
             {
                 // PNG is lossless, so the quality argument 0 has no effect on the output.
