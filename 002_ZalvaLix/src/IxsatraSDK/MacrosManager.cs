@@ -41,10 +41,11 @@ namespace IxsatraSDK
                     MyMacros = new List<MacroItem>(),
                     IxsatraMacros = new List<MacroItem>
                     {
-                        new MacroItem { GUID = "builtin-show", Name = "Show configuration", ToDo = "$JSHOW" },
-                        new MacroItem { GUID = "builtin-identity", Name = "Receiver identity", ToDo = "$JI" },
-                        new MacroItem { GUID = "builtin-licence", Name = "Licence", ToDo = "$JK" },
-                        new MacroItem { GUID = "builtin-diff", Name = "Differential source", ToDo = "$JDIFF" },
+                        // Each query ends its line, as the receiver runs a command only once it ends.
+                        new MacroItem { GUID = "builtin-show", Name = "Show configuration", ToDo = "$JSHOW\r\n" },
+                        new MacroItem { GUID = "builtin-identity", Name = "Receiver identity", ToDo = "$JI\r\n" },
+                        new MacroItem { GUID = "builtin-licence", Name = "Licence", ToDo = "$JK\r\n" },
+                        new MacroItem { GUID = "builtin-diff", Name = "Differential source", ToDo = "$JDIFF\r\n" },
                     }
                 };
                 Store.Load(FileName, stored);

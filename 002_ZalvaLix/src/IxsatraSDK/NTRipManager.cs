@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Zaltatia.Sockets;
 
 namespace IxsatraSDK
@@ -68,41 +67,49 @@ namespace IxsatraSDK
                 public void StartNTRIP(string mountpoint)
                 {
                     socket = manager.Open(server, "/" + mountpoint, true);
-                    socket.DatasReceivedEvent += (from, message) =>
+                    socket.DatasReceivedEvent += (from, message) => Take(from);
+                    socket.DisconnectEvent += (from, reason) => Later(() =>
                     {
-                        lock (streamLock)
-                        {
-                            byte[] datas = from.Buffer;
-                            if (!headerDone)
-                            {
-                                header.Append(Encoding.GetEncoding("ISO-8859-1").GetString(datas));
-                                string text = header.ToString();
-                                int end = text.IndexOf("\r\n\r\n");
-                                if (end < 0)
-                                    return;
-                                if (!text.StartsWith("ICY 200") && !text.StartsWith("HTTP/1.0 200") && !text.StartsWith("HTTP/1.1 200"))
-                                {
-                                    Stop();
-                                    manager.Fail(text.Substring(0, text.IndexOf("\r\n")));
-                                    return;
-                                }
-                                headerDone = true;
-                                manager.Bytes = 0;
-                                manager.StartTime = DateTime.Now;
-                                manager.Connected = true;
-                                datas = Encoding.GetEncoding("ISO-8859-1").GetBytes(text.Substring(end + 4));
-                            }
-                            if (datas.Length == 0)
-                                return;
-                            manager.Bytes += datas.Length;
-                            Singleton.SendToReceiver(datas, false);
-                        }
-                    };
-                    socket.DisconnectEvent += (from, reason) =>
-                    {
+                        Take(from);
                         if (!stopped)
                             manager.Fail("Connection lost: " + reason);
-                    };
+                    });
+                }
+
+                /// <summary>
+                /// Hands on what came after the caster's answer, once it said yes.
+                /// </summary>
+                void Take(Socket from)
+                {
+                    lock (streamLock)
+                    {
+                        if (stopped)
+                            return;
+                        byte[] datas = from.Buffer;
+                        if (!headerDone)
+                        {
+                            header.Append(Encoding.GetEncoding("ISO-8859-1").GetString(datas));
+                            string text = header.ToString();
+                            int end = text.IndexOf("\r\n\r\n");
+                            if (end < 0)
+                                return;
+                            if (!text.StartsWith("ICY 200") && !text.StartsWith("HTTP/1.0 200") && !text.StartsWith("HTTP/1.1 200"))
+                            {
+                                Stop();
+                                manager.Fail(text.Substring(0, text.IndexOf("\r\n")));
+                                return;
+                            }
+                            headerDone = true;
+                            manager.Bytes = 0;
+                            manager.StartTime = DateTime.Now;
+                            manager.Connected = true;
+                            datas = Encoding.GetEncoding("ISO-8859-1").GetBytes(text.Substring(end + 4));
+                        }
+                        if (datas.Length == 0)
+                            return;
+                        manager.Bytes += datas.Length;
+                        Singleton.SendToReceiver(datas, false);
+                    }
                 }
 
                 internal void Stop()
@@ -188,32 +195,38 @@ namespace IxsatraSDK
                 }
                 var table = new StringBuilder();
                 bool done = false;
-                socket.DatasReceivedEvent += (from, message) =>
+                // Reads what came; once the table is whole, or the caster closed, it is read or
+                // the failure told.
+                void Take(Socket from, string closed)
                 {
-                    lock (table)
-                    {
-                        table.Append(Encoding.GetEncoding("ISO-8859-1").GetString(from.Buffer));
-                        if (done || !table.ToString().Contains("ENDSOURCETABLE"))
-                            return;
-                        done = true;
-                    }
-                    from.Dispose();
-                    ReadSourceTable(table.ToString(), lat, lon);
-                };
-                socket.DisconnectEvent += (from, reason) =>
-                {
-                    // The socket hands each chunk over on a thread of its own, so the last one may
-                    // still be on its way when the caster's close is seen.
-                    Thread.Sleep(200);
+                    string text;
                     lock (table)
                     {
                         if (done)
                             return;
+                        table.Append(Encoding.GetEncoding("ISO-8859-1").GetString(from.Buffer));
+                        text = table.ToString();
+                        if (closed == null && !text.Contains("ENDSOURCETABLE"))
+                            return;
                         done = true;
                     }
-                    string text = table.ToString();
-                    Fail(text.Length > 0 ? text.Split('\r', '\n')[0] : "No answer from " + server.IP + ":" + server.Port + " (" + reason + ")");
-                };
+                    from.Dispose();
+                    if (text.Length == 0)
+                        Fail("No answer from " + server.IP + ":" + server.Port + " (" + closed + ")");
+                    else
+                        ReadSourceTable(text, lat, lon);
+                }
+                socket.DatasReceivedEvent += (from, message) => Take(from, null);
+                socket.DisconnectEvent += (from, reason) => Later(() => Take(from, reason));
+            }
+
+            /// <summary>
+            /// The socket hands each chunk over on a thread of its own, started after it may already
+            /// have seen the caster close; what follows a close waits for that last chunk.
+            /// </summary>
+            static void Later(Action action)
+            {
+                System.Threading.Tasks.Task.Delay(300).ContinueWith(t => action());
             }
 
             internal void ReadSourceTable(string text, double lat, double lon)
