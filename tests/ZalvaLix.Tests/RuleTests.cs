@@ -1,4 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using IxsatraSDK;
 using Xunit;
 
@@ -11,8 +16,97 @@ namespace ZalvaLix.Tests
     [Collection("App")]
     public class RuleTests
     {
+        readonly AppFixture app;
+
         public RuleTests(AppFixture app)
         {
+            this.app = app;
+        }
+
+        [Fact]
+        public void ReceiverRepliesFillTheAboutPageAndARefusalDoesNot()
+        {
+            var about = new MotorInterface.AboutManager();
+            Assert.True(about.Parse("$>JI,RX-9,HW 3,FW 1.2"));
+            Assert.Equal("RX-9", about.SerialNumber);
+            Assert.Equal("HW 3", about.HardwareVersion);
+            Assert.Equal("FW 1.2", about.FirmwareVersion);
+            Assert.True(about.Parse("$>JK,L1/RTK/0042"));
+            Assert.False(about.Parse("$>JKERR,Invalid licence code 123"));
+            Assert.Equal("L1/RTK/0042", about.LicenceNumber);
+            Assert.False(about.Parse("$>JSHOW,MASK,5"));
+        }
+
+        /// <summary>
+        /// Runs the action with the app's alerts caught, and returns them.
+        /// </summary>
+        static List<string> Alerts(System.Action action)
+        {
+            var alerts = new List<string>();
+            var show = MotorInterface.Singleton.ShowAlert;
+            MotorInterface.Singleton.ShowAlert = (title, text) => { lock (alerts) alerts.Add(title + ": " + text); return true; };
+            try
+            {
+                action();
+            }
+            finally
+            {
+                MotorInterface.Singleton.ShowAlert = show;
+            }
+            return alerts;
+        }
+
+        [Fact]
+        public void SourceTableIsListedNearestFirstAndAnErrorAlerts()
+        {
+            var manager = new MotorInterface.NTRipManager();
+            manager.ReadSourceTable("SOURCETABLE 200 OK\r\nContent-Type: text/plain\r\n\r\n" +
+                "CAS;caster.example;2101;Caster;Op;0;CAN;46.80;-71.20;;0;\r\n" +
+                "STR;FAR;Far away;RTCM 3.0;1004(1);2;GPS;Net;USA;40.00;-100.00;0;0;Gen;none;B;N;9600;\r\n" +
+                "STR;NEAR;Near by;RTCM 3.2;1005(10);2;GPS+GLO;Net;CAN;46.80;-71.20;0;0;Gen;none;B;N;9600;\r\n" +
+                "ENDSOURCETABLE\r\n", 46.81, -71.21);
+            Assert.Equal(new[] { "NEAR", "FAR" }, manager.CurrentMountPoints.ConvertAll(m => m.Mountpoint));
+            Assert.Equal("Near by, CAN, GPS+GLO", manager.CurrentMountPoints[0].Concat);
+            Assert.Equal("RTCM 3.2", manager.CurrentMountPoints[0].Format);
+            Assert.Equal("1.3 km", manager.CurrentMountPoints[0].DistString);
+            Assert.False(manager.GettingSourceTables);
+
+            var alerts = Alerts(() => manager.ReadSourceTable("HTTP/1.0 401 Unauthorized\r\n\r\n", 46.81, -71.21));
+            Assert.Equal(new[] { "NTRIP: HTTP/1.0 401 Unauthorized" }, alerts);
+            app.Home();
+        }
+
+        [Fact]
+        public void MountPointLoginAsksWithBasicCredentials()
+        {
+            var caster = new TcpListener(IPAddress.Loopback, 0);
+            caster.Start();
+            var manager = new MotorInterface.NTRipManager();
+            string request = null;
+            Alerts(() =>
+            {
+                manager.Select(new MotorInterface.NTRipManager.NTripServer { IP = "127.0.0.1", Port = ((IPEndPoint)caster.LocalEndpoint).Port.ToString(), Username = "user", Password = "pass" });
+                manager.Connect(46.81, -71.21);
+                using (var table = caster.AcceptTcpClient())
+                {
+                    new StreamReader(table.GetStream()).ReadLine();
+                    table.GetStream().Write(Encoding.ASCII.GetBytes("SOURCETABLE 200 OK\r\n\r\nENDSOURCETABLE\r\n"));
+                }
+                Thread.Sleep(600);
+                manager.CurrentClient.StartNTRIP("QUEBEC1");
+                using (var stream = caster.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(stream.GetStream());
+                    for (string line; !string.IsNullOrEmpty(line = reader.ReadLine()); )
+                        request += line + "\n";
+                }
+                Thread.Sleep(600);
+            });
+            caster.Stop();
+            Assert.StartsWith("GET /QUEBEC1 HTTP/1.0\n", request);
+            Assert.Contains("Authorization: Basic " + System.Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pass")) + "\n", request);
+            Assert.False(manager.Connected);
+            app.Home();
         }
 
         [Fact]
