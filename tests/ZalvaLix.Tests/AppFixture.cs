@@ -31,6 +31,8 @@ namespace ZalvaLix.Tests
         /// </summary>
         public readonly StringBuilder Console = new StringBuilder();
         public readonly string FirstScreen;
+        // Every byte the terminal was handed: received, and sent with show.
+        readonly StringBuilder datas = new StringBuilder();
 
         class Tee : TextWriter
         {
@@ -65,6 +67,11 @@ namespace ZalvaLix.Tests
             System.Console.SetOut(new Tee(System.Console.Out, Console));
             Screen = Phone.Screen.Start();
             FirstScreen = Screen.Execute("screen");
+            MotorInterface.Singleton.NewDatasEvent += bytes =>
+            {
+                lock (datas)
+                    datas.Append(Encoding.GetEncoding("ISO-8859-1").GetString(bytes));
+            };
             // The splash stays 5 s before the tabs.
             WaitFor("screen", "Satellites", 15);
             Connect(ReceiverName);
@@ -114,6 +121,17 @@ namespace ZalvaLix.Tests
         {
             lock (Dialogs.Pending)
                 return Dialogs.Pending.FirstOrDefault();
+        }
+
+        public int DatasLength
+        {
+            get { lock (datas) return datas.Length; }
+        }
+
+        public string DatasSince(int mark)
+        {
+            lock (datas)
+                return datas.ToString(mark, datas.Length - mark);
         }
 
         public string PrintedSince(int mark)

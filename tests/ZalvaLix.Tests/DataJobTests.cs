@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -14,10 +13,10 @@ namespace ZalvaLix.Tests
     /// The jobs of the Data tab: terminal, commands, recording and macros.
     /// </summary>
     [Collection("App")]
-    public class DataJobTests : IDisposable
+    public class DataJobTests
     {
         readonly AppFixture app;
-        readonly List<string> shown = new List<string>();
+        readonly int mark;
 
         public DataJobTests(AppFixture app)
         {
@@ -25,18 +24,7 @@ namespace ZalvaLix.Tests
             app.Connect(AppFixture.ReceiverName);
             app.Home();
             app.Run("tab Data");
-            MotorInterface.Singleton.NewDatasEvent += Shown;
-        }
-
-        void Shown(byte[] datas)
-        {
-            lock (shown)
-                shown.Add(Encoding.ASCII.GetString(datas));
-        }
-
-        public void Dispose()
-        {
-            MotorInterface.Singleton.NewDatasEvent -= Shown;
+            mark = app.DatasLength;
         }
 
         static T Find<T>(Element element) where T : Element
@@ -106,7 +94,7 @@ namespace ZalvaLix.Tests
 
             app.Run("tap StopIcon");
             Assert.Contains("Playing...", app.Run("screen"));
-            Assert.Contains(shown, s => s.StartsWith("$JBIN,16,0"));
+            Assert.Contains("$JBIN,16,0\r\n", app.DatasSince(mark));
             long stopped = new FileInfo(file).Length;
             app.Run("wait 2");
             Assert.Equal(stopped, new FileInfo(file).Length);
@@ -119,7 +107,7 @@ namespace ZalvaLix.Tests
             Assert.Contains("[group] My macros", list);
             Assert.Contains("[group] Receiver queries", list);
             app.Run("tap Licence");
-            Assert.Contains("$JK\r\n", shown);
+            Assert.Contains("$JK\r\n", app.DatasSince(mark));
             Assert.Contains("[page Datas]", app.Run("screen"));
 
             app.Run("tap scriptsIcon", "tap AddIcon", "type textname Survey start", "type texttodo $JI", "tap Save");
@@ -146,7 +134,7 @@ namespace ZalvaLix.Tests
             var macros = MotorInterface.Singleton.MacrosManagerObject;
             macros.MyMacros.Add(new MotorInterface.MacrosManager.MacroItem { GUID = "lines", Name = "Two lines", ToDo = "$JI\r\n$JK\n" });
             app.Run("tap scriptsIcon", "tap Two lines");
-            Assert.Contains("$JI\r\n$JK\r\n", shown);
+            Assert.Contains("$JI\r\n$JK\r\n", app.DatasSince(mark));
             macros.DeleteMacro("lines");
         }
     }

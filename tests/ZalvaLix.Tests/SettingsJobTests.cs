@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -18,34 +17,22 @@ namespace ZalvaLix.Tests
     /// The jobs of the time bar and the Settings tab, done as a user does them.
     /// </summary>
     [Collection("App")]
-    public class SettingsJobTests : IDisposable
+    public class SettingsJobTests
     {
         readonly AppFixture app;
-        readonly List<string> datas = new List<string>();
+        readonly int mark;
 
         public SettingsJobTests(AppFixture app)
         {
             this.app = app;
             app.Connect(AppFixture.ReceiverName);
             app.Home();
-            MotorInterface.Singleton.NewDatasEvent += Datas;
-        }
-
-        void Datas(byte[] bytes)
-        {
-            lock (datas)
-                datas.Add(Encoding.ASCII.GetString(bytes));
-        }
-
-        public void Dispose()
-        {
-            MotorInterface.Singleton.NewDatasEvent -= Datas;
+            mark = app.DatasLength;
         }
 
         bool Received(string text)
         {
-            lock (datas)
-                return string.Concat(datas).Contains(text);
+            return app.DatasSince(mark).Contains(text);
         }
 
         void WaitUntil(Func<bool> condition, string what)
