@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -178,7 +179,7 @@ namespace Phone
 
         static object Property(object o, string name) => o?.GetType().GetProperty(name)?.GetValue(o);
 
-        static bool IsCanvas(Element e) => e.GetType().GetMethod("PaintInto") != null;
+        static bool IsCanvas(Element e) => e is SKCanvasView;
 
         static string LabelText(Label label) => label.Text ?? label.FormattedText?.ToString();
 
@@ -422,15 +423,14 @@ namespace Phone
             // Each layer gets a surface of its own, then they are stacked as in their grid cell:
             // on one surface, each layer's Clear would wipe the layers below.
             var images = new List<SKImage>();
-            foreach (VisualElement layer in layers)
+            foreach (SKCanvasView layer in layers)
             {
-                int width = layer.WidthRequest > 0 ? (int)layer.WidthRequest : 1080;
-                int height = layer.HeightRequest > 0 ? (int)layer.HeightRequest : layer.WidthRequest > 0 ? 1080 : 1000;
-                var info = new SKImageInfo(width, height);
+                // The size the canvas view paints at when invalidated.
+                var info = layer.CanvasInfo;
                 using (var surface = SKSurface.Create(info))
                 {
                     surface.Canvas.Clear(SKColors.Transparent);
-                    layer.GetType().GetMethod("PaintInto").Invoke(layer, new object[] { surface, info });
+                    layer.PaintInto(surface, info);
                     images.Add(surface.Snapshot());
                 }
             }

@@ -20,7 +20,7 @@ namespace ZalvaLix.Tests
     /// </summary>
     public class AppFixture : IDisposable
     {
-        public const string ReceiverName = "SXblue Receiver";
+        public const string ReceiverName = "Survey Receiver";
         public readonly Receiver.ReceiverServer Receiver;
         public readonly Caster.CasterServer Caster;
         public readonly Phone.Screen Screen;
