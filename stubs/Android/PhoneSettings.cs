@@ -1,5 +1,5 @@
 // Stand-in for the phone itself: what a real phone knows without the app (its data folder, where
-// it is, which Bluetooth devices are paired with it). Read from phone.json, or from the file named
+// it is, which Bluetooth devices are paired with it, its way to the internet). Read from phone.json, or from the file named
 // by the PHONE_SETTINGS environment variable; each paired device points at a host:port on this
 // machine, where a device stand-in listens.
 using System;
@@ -23,6 +23,11 @@ namespace PhoneStandIn
         public double Altitude { get; set; }
         public double Accuracy { get; set; } = 5;
         public List<PairedDevice> Paired { get; set; } = new List<PairedDevice>();
+        /// <summary>
+        /// The phone's way to the internet: a proxy on this machine, so nothing the app asks for
+        /// leaves it.
+        /// </summary>
+        public string InternetProxy { get; set; } = "http://127.0.0.1:9";
 
         static PhoneSettings current;
 

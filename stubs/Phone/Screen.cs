@@ -37,6 +37,7 @@ namespace Phone
             string beside = Path.Combine(AppContext.BaseDirectory, "phone.json");
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PHONE_SETTINGS")) && !File.Exists("phone.json") && File.Exists(beside))
                 Environment.SetEnvironmentVariable("PHONE_SETTINGS", beside);
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(PhoneStandIn.PhoneSettings.Current.InternetProxy);
             string home = Path.GetFullPath(PhoneStandIn.PhoneSettings.Current.DataFolder);
             string config = Path.Combine(home, ".config");
             Directory.CreateDirectory(config);
