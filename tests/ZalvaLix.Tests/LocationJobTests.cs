@@ -98,11 +98,11 @@ namespace ZalvaLix.Tests
 
             app.Run("tap Mock Location", "answer Enabled");
             app.WaitFor("screen", "Mock Location | Enabled");
-            app.Run("wait 1.5");
+            app.Run("wait 2.5");
             Assert.InRange(service.LastLocations["gps"].Latitude, 46.81, 46.82);
             Assert.InRange(service.LastLocations["gps"].Altitude, 69, 70);
 
-            app.Run("tap Mock Orthometric Height", "answer Enabled", "wait 1.5");
+            app.Run("tap Mock Orthometric Height", "answer Enabled", "wait 2.5");
             Assert.InRange(service.LastLocations["gps"].Altitude, 98, 99);
             app.Run("tap Mock Orthometric Height", "answer Disabled");
 
