@@ -32,7 +32,7 @@ namespace IxsatraSDK
             public double VDOP { get; private set; }
             public double PDOP { get; private set; }
             public double DiffAge { get; private set; } = NoDiffAge;
-            public int Quality { get; private set; }
+            internal int Quality { get; private set; }
             public string PositionType => Quality < FixTypes.Length ? FixTypes[Quality] : FixTypes[0];
             public double HRMS { get; private set; }
             public double VRMS { get; private set; }
@@ -49,8 +49,8 @@ namespace IxsatraSDK
             /// <summary>
             /// The receiver's UTC time of the last fix, and when it was read.
             /// </summary>
-            public DateTime? ReceiverUtc { get; private set; }
-            public DateTime ReceiverUtcReadAt { get; private set; }
+            internal DateTime? ReceiverUtc { get; private set; }
+            internal DateTime ReceiverUtcReadAt { get; private set; }
 
             public Position()
             {

@@ -37,7 +37,7 @@ namespace IxsatraSDK
                 /// <summary>
                 /// The GSV signal ids it was seen on.
                 /// </summary>
-                public List<int> Signals { get; } = new List<int>();
+                internal List<int> Signals { get; } = new List<int>();
             }
 
             // Names of the bands by talker and GSV signal id.

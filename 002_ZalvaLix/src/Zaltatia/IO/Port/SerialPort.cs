@@ -7,12 +7,7 @@ namespace Zaltatia.IO.Port
     {
         protected SerialPort(string portname, int baudrate)
         {
-            PortName = portname;
-            BaudRate = baudrate;
         }
-
-        public string PortName { get; }
-        public int BaudRate { get; }
 
         public abstract bool IsOpen { get; }
         public abstract int BytesToRead { get; }
