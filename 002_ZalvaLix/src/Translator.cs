@@ -19,8 +19,11 @@ namespace ZalvaLix
         {
             try
             {
-                string json = new WebClient().DownloadString("https://drive.google.com/uc?export=download&id=YOUR_FILE_ID");
-                new Zaltatia.IO.Files.PlateformFileManager(true).WriteAllByte("dict.json", Encoding.UTF8.GetBytes(json));
+                using (WebClient client = new WebClient())
+                {
+                    string json = client.DownloadString("https://drive.google.com/uc?export=download&id=YOUR_FILE_ID");
+                    new Zaltatia.IO.Files.PlateformFileManager(true).WriteAllByte("dict.json", Encoding.UTF8.GetBytes(json));
+                }
             }
             catch { }
             try

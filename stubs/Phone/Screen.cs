@@ -396,6 +396,21 @@ namespace Phone
             var pages = FormsAppCompatActivity.ShownPages();
             if (pages.Count == 0)
                 return "! no page shown\n";
+            object dialog;
+            lock (Dialogs.Pending)
+                dialog = Dialogs.Pending.FirstOrDefault();
+            // As Android's back key, an open dialog goes first: an alert answers Cancel, a sheet
+            // nothing.
+            if (dialog != null)
+            {
+                lock (Dialogs.Pending)
+                    Dialogs.Pending.Remove(dialog);
+                if (dialog is AlertArguments alert)
+                    alert.SetResult(false);
+                else
+                    ((ActionSheetArguments)dialog).SetResult(null);
+                return "dismissed " + Dialogs.Describe(dialog) + "\n";
+            }
             string from = "back from " + pages.Last().GetType().Name + "\n";
             // As Android's back key: the pages may handle it (a navigation page pops, a modal page
             // pops itself), else the top modal page or pushed page goes.

@@ -56,8 +56,14 @@ namespace ZalvaLix.Tests
 
             app.Run("type inputbox Raw", "tap EnterIcon", "wait 2.5");
             Assert.Contains("$BIN", Terminal.fd.Substring(Terminal.fd.Length - 300));
+            // The Data tab's Stop ends every binary message Raw started.
+            MainThread.Invoke(() => Find<ZalvaLix.Widgets.TerminalControls>(FormsAppCompatActivity.TopPage()).OnStopClicked(null, EventArgs.Empty));
+            app.Run("wait 1.5");
+            int stopped = app.DatasLength;
+            app.Run("wait 2");
+            Assert.DoesNotContain("$BIN", app.DatasSince(stopped));
             // Back to NMEA for the other jobs.
-            foreach (string command in new[] { "$JBIN,16,0", "$JBIN,34,0", "$JBIN,35,0", "$JBIN,36,0", "$JBIN,44,0", "$JBIN,45,0", "$JBIN,65,0", "$JBIN,66,0", "$JBIN,67,0", "$JBIN,94,0", "$JBIN,95,0", "$JBIN,96,0", "$JASC,GGA,1", "$JASC,GSA,1", "$JASC,GSV,1", "$JASC,GST,1", "$JASC,RMC,1" })
+            foreach (string command in new[] { "$JASC,GGA,1", "$JASC,GSA,1", "$JASC,GSV,1", "$JASC,GST,1", "$JASC,RMC,1" })
                 app.Run("type inputbox " + command, "tap EnterIcon");
         }
 

@@ -94,6 +94,8 @@ namespace ZalvaLix.Tests
             string screen = app.Run("tap ExtraIcon", "screen");
             Assert.Contains("Mock Location | Disabled", screen);
             Assert.Contains("Satellites Used", screen);
+            Assert.Contains("Geoid Height | -29.3", screen);
+            Assert.Contains("Ellipsoidal Height | 69.2", screen);
             var service = (LocationManager)new Context().GetSystemService(Context.LocationService);
 
             app.Run("tap Mock Location", "answer Enabled");

@@ -110,6 +110,26 @@ namespace ZalvaLix.Tests
         }
 
         [Fact]
+        public void CasterStreamIsHandedOnInOrder()
+        {
+            var caster = new TcpListener(IPAddress.Loopback, 0);
+            caster.Start();
+            var sent = new byte[1 << 20];
+            new System.Random(1).NextBytes(sent);
+            var received = new MemoryStream();
+            var socket = new Zaltatia.Sockets.TCPSocket("127.0.0.1", ((IPEndPoint)caster.LocalEndpoint).Port, System.TimeSpan.FromSeconds(5));
+            socket.DatasReceivedEvent += (from, message) => { lock (received) received.Write(message); };
+            using (var client = caster.AcceptTcpClient())
+                client.GetStream().Write(sent);
+            for (int i = 0; i < 40 && received.Length < sent.Length; i++)
+                Thread.Sleep(250);
+            socket.Dispose();
+            caster.Stop();
+            lock (received)
+                Assert.Equal(sent, received.ToArray());
+        }
+
+        [Fact]
         public void PositionFollowsDisplayAndUnitSettings()
         {
             var settings = MotorInterface.Singleton.SettingsObject;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using IxsatraSDK;
@@ -119,11 +120,14 @@ namespace ZalvaLix.Tests
             closed.Start();
             int port = ((IPEndPoint)closed.LocalEndpoint).Port;
             closed.Stop();
+            // A refused connection, or a name that does not resolve, is told at once.
             app.Run("type textport " + port, "tap PlayIcon");
-            app.WaitFor("screen", "Getting mountpoints...");
-            app.WaitFor("screen", "[alert] NTRIP", 12);
+            app.WaitFor("screen", "[alert] NTRIP", 3);
             app.Run("answer Ok");
             Assert.Contains("Not Connected...", app.WaitFor("screen", "Not Connected..."));
+            app.Run("type textip nohost.invalid", "tap PlayIcon");
+            Assert.Contains("nohost.invalid", app.WaitFor("screen", "[alert] NTRIP", 3));
+            app.Run("answer Ok");
 
             app.Run("action Stand-in caster Delete");
             Assert.DoesNotContain("Stand-in caster", app.Run("screen"));
@@ -131,6 +135,9 @@ namespace ZalvaLix.Tests
             // The receiver keeps an RTK fix while corrections are fresh; a new link starts over.
             app.Connect("Internal GNSS");
             app.Connect(AppFixture.ReceiverName);
+            // The players of the closed NTRIP pages no longer listen.
+            var listeners = ((Action<string>)typeof(MotorInterface.Singleton).GetField("RefreshEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).GetInvocationList();
+            Assert.DoesNotContain(listeners, listener => listener.Target is ZalvaLix.Widgets.NTripPlayer);
         }
 
         [Fact]
@@ -174,6 +181,9 @@ namespace ZalvaLix.Tests
             app.Run("tab Settings", "tap Receiver Settings", "tap Mask Angle", "answer 15 degrees");
             Assert.True(Received("$JMASK,15\r\n"));
             Assert.Contains("Mask Angle | 15 degrees", app.Run("screen"));
+            int printed = app.Printed.Length;
+            app.Run("tap Mask Angle", "back", "wait 0.5");
+            Assert.DoesNotContain("! main thread", app.PrintedSince(printed));
             WaitUntil(() => MotorInterface.Singleton.SatellitesObject.SatsVisibleInfos(SVType.Unknown, 0).All(s => s.Elevation >= 15), "low satellites stayed");
             app.Run("tap Glonass", "answer Disabled");
             Assert.True(Received("$JSYS,GLONASS,OFF\r\n"));

@@ -68,12 +68,12 @@ namespace IxsatraSDK
                 {
                     socket = manager.Open(server, "/" + mountpoint, true);
                     socket.DatasReceivedEvent += (from, message) => Take(from);
-                    socket.DisconnectEvent += (from, reason) => Later(() =>
+                    socket.DisconnectEvent += (from, reason) =>
                     {
                         Take(from);
                         if (!stopped)
                             manager.Fail("Connection lost: " + reason);
-                    });
+                    };
                 }
 
                 /// <summary>
@@ -217,16 +217,7 @@ namespace IxsatraSDK
                         ReadSourceTable(text, lat, lon);
                 }
                 socket.DatasReceivedEvent += (from, message) => Take(from, null);
-                socket.DisconnectEvent += (from, reason) => Later(() => Take(from, reason));
-            }
-
-            /// <summary>
-            /// The socket hands each chunk over on a thread of its own, started after it may already
-            /// have seen the caster close; what follows a close waits for that last chunk.
-            /// </summary>
-            static void Later(Action action)
-            {
-                System.Threading.Tasks.Task.Delay(300).ContinueWith(t => action());
+                socket.DisconnectEvent += (from, reason) => Take(from, reason);
             }
 
             internal void ReadSourceTable(string text, double lat, double lon)

@@ -49,11 +49,15 @@ namespace ZalvaLix.Widgets
                 if (this.editing == null)
                 {
                     // Not awaited; the constructor returns before the alert closes, so the page is
-                    // popped and the callback runs only after dismissal.
+                    // popped and the callback runs only after dismissal. ContinueWith runs off the UI
+                    // thread, so both are sent back to the main thread.
                     this.DisplayAlert(Translator.Translate("Error"), Translator.Translate("Macro not found"), Translator.Translate("Cancel")).ContinueWith((arg) =>
                     {
-                        this.Navigation.PopModalAsync();
-                        CallBack();
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            this.Navigation.PopModalAsync();
+                            CallBack();
+                        });
                     });
                     // Returning skips filling the fields, since editing is null here.
                     return;

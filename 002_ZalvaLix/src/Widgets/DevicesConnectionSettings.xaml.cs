@@ -47,9 +47,8 @@ namespace ZalvaLix.Widgets {
                 MotorInterface.Singleton.ConnectedReceiverObject.ConnectToDevice("Internal GNSS");
             }
             else {
-                // Other entries pass the translated display text, so they only connect if
-                // translation leaves that device name unchanged.
-                MotorInterface.Singleton.ConnectedReceiverObject.ConnectToDevice(e.Item.ToString());
+                // Other entries pass the device name at the same index, not the translated text.
+                MotorInterface.Singleton.ConnectedReceiverObject.ConnectToDevice(MotorInterface.Singleton.ConnectedReceiverObject.AvailableDevices[e.ItemIndex]);
             }
             ((ListView)(sender)).SelectedItem = null;
             // The returned task is not awaited, so the page begins closing right after the connect

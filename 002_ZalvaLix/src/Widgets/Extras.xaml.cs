@@ -175,7 +175,8 @@ namespace ZalvaLix.Widgets
                 new menuitem
                 {
                     Name = Translator.Translate("geoidHeight"),
-                    CurrentChoice = IxsatraSDK.MotorInterface.Singleton.PositionObject.GEOID.ToString()
+                    // GEOID is the ellipsoidal height; the separation is the GGA's own field.
+                    CurrentChoice = IxsatraSDK.MotorInterface.Singleton.PositionObject.LastGGA[10]
                 },
                 new menuitem
                 {

@@ -20,6 +20,18 @@ namespace ZalvaLix.Widgets
             Refresh();
 
             IxsatraSDK.MotorInterface.Singleton.RefreshEvent += Singleton_RefreshEvent;
+            // Closing the page lets the player go; the singleton would otherwise keep it alive,
+            // refreshing and pushing pages, for the rest of the run.
+            Application.Current.DescendantRemoved += Application_DescendantRemoved;
+        }
+
+        private void Application_DescendantRemoved(object sender, ElementEventArgs e)
+        {
+            if (e.Element == this)
+            {
+                IxsatraSDK.MotorInterface.Singleton.RefreshEvent -= Singleton_RefreshEvent;
+                Application.Current.DescendantRemoved -= Application_DescendantRemoved;
+            }
         }
 
         /// <summary>

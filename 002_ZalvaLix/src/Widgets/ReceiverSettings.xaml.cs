@@ -88,14 +88,14 @@ namespace ZalvaLix.Widgets
             }
 
             // The sheet shows translated labels; the map turns the picked label back into the
-            // untranslated value the settings object stores. Cancel, or dismissing the sheet,
-            // gives a string that is not a key, so the method returns without saving or
+            // untranslated value the settings object stores. Cancel gives a string that is not a
+            // key and dismissing the sheet gives null, so the method returns without saving or
             // reconfiguring.
             var res = await DisplayActionSheet("Please select", Translator.Translate("Cancel"), null, Correspondance.Keys.ToArray());
 
             var value = res;
 
-            if (!Correspondance.ContainsKey(value))
+            if (value == null || !Correspondance.ContainsKey(value))
                 return;
 
             string UntranslatedChoice = Correspondance[value];

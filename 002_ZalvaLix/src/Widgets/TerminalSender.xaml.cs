@@ -27,7 +27,7 @@ namespace ZalvaLix.Widgets
                 "$JBIN,45,1\r\n" +
                 "$JBIN,65,1\r\n" +
                 "$JBIN,66,1\r\n" +
-                "$JBIN,67,1\r\n" +
+                "$JBIN,76,1\r\n" +
                 "$JBIN,94,1\r\n" +
                 "$JBIN,95,1\r\n" +
                 "$JBIN,96,1\r\n";

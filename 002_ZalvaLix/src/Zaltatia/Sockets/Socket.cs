@@ -105,14 +105,16 @@ namespace Zaltatia.Sockets
         /// <summary>
         /// Searches the buffer for value, stepping back after a partial match. For buffer "aab" and
         /// value "ab": the mismatch at index 1 resets the search to index 1, which then matches
-        /// "ab". If value is empty and the buffer is not, value[0] throws.
+        /// "ab". If value is empty and the buffer is not, value[0] throws. The search runs on the
+        /// buffer as it is when called, since arriving data or a read replaces the array.
         /// </summary>
         public bool existInBuffer(byte[] value)
         {
+            byte[] buffer = m_Buffer;
             int valuePos = 0;
-            for (int i = 0; i < m_Buffer.Length; i++)
+            for (int i = 0; i < buffer.Length; i++)
             {
-                if (m_Buffer[i] == value[valuePos])
+                if (buffer[i] == value[valuePos])
                 {
                     valuePos++;
                 }
@@ -262,6 +264,7 @@ namespace Zaltatia.Sockets
             if (m_inactivitytimer != null)
             {
                 m_inactivitytimer.Stop();
+                m_inactivitytimer.Dispose();
             }
             // The handlers are cleared only after Disconnect, so they still get the "Disposed"
             // disconnect.

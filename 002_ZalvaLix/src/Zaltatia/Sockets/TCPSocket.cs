@@ -94,8 +94,8 @@ namespace Zaltatia.Sockets
         }
 
         /// <summary>
-        /// Connects after 500 ms on a background thread. Any exception there, including a failed
-        /// DNS lookup, is swallowed, and no event is raised.
+        /// Connects after 500 ms on a background thread. An exception there, such as a failed DNS
+        /// lookup, is raised as a disconnect, so the owner learns that no connection will come.
         /// </summary>
         public TCPSocket(string Hostname, int Port, TimeSpan Inactivity) : base(Inactivity)
         {
@@ -107,8 +107,10 @@ namespace Zaltatia.Sockets
                     System.Console.WriteLine("Begin connect");
                     BeginConnect(Hostname, Port, Inactivity);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    this.RaiseDisconnect(this, "BeginConnect() - Error: " + ex.Message);
+                    this.Dispose();
                 }
             })).Start();
         }
@@ -157,7 +159,8 @@ namespace Zaltatia.Sockets
             System.Console.WriteLine("Connecting1 to : " + hostname);
             tcpclient.SendTimeout = 1000;
             tcpclient.ReceiveTimeout = 1000;
-            // If no address comes back, the endpoint is never set and the Hostname line throws.
+            // If no address comes back, the endpoint is never set and the Hostname line throws,
+            // which the constructor's thread reports as a disconnect.
             IPAddress[] hosts = Dns.GetHostAddresses(hostname);
             // The seed is the current millisecond, 0 to 999, and one resolved address is picked at
             // random.
@@ -200,6 +203,11 @@ namespace Zaltatia.Sockets
                     {
                     }
                     tcpclient = null;
+                }
+                // A listening socket also gives its port back and ends its pending accept.
+                if (tcplistener != null)
+                {
+                    tcplistener.Stop();
                 }
             }
 
@@ -336,11 +344,10 @@ namespace Zaltatia.Sockets
                             var output = new byte[bytes];
                             Array.Copy(buffer, output, bytes);
 
+                            // Each chunk is handled before the next read starts, so chunks are
+                            // handled one at a time and in the order they arrived.
+                            this.TreatDatas(output);
                             stream.BeginRead(buffer, 0, 4096, handleRead, tcpclient);
-                            (new Thread(() =>
-                            {
-                                this.TreatDatas(output);
-                            })).Start();
                         }
                         else
                         {
@@ -366,6 +373,19 @@ namespace Zaltatia.Sockets
                 {
                     RaiseConnectedToHost(this);
                 }
+            }
+            else if (isBeginConnect)
+            {
+                // A refused or timed-out connect ends here; its owner is told no connection came.
+                try
+                {
+                    tcpclient.EndConnect(ar);
+                }
+                catch
+                {
+                }
+                this.RaiseDisconnect(this, "ConnectCallback() - Connect failed");
+                this.Dispose();
             }
         }
 
