@@ -398,13 +398,14 @@ namespace Phone
                 return "! no page shown\n";
             object dialog;
             lock (Dialogs.Pending)
+            {
                 dialog = Dialogs.Pending.FirstOrDefault();
+                Dialogs.Pending.Remove(dialog);
+            }
             // As Android's back key, an open dialog goes first: an alert answers Cancel, a sheet
             // nothing.
             if (dialog != null)
             {
-                lock (Dialogs.Pending)
-                    Dialogs.Pending.Remove(dialog);
                 if (dialog is AlertArguments alert)
                     alert.SetResult(false);
                 else
